@@ -54,7 +54,7 @@ public class ProxyTests
 		Run(folder, true);
 		string template = Path.Combine(folder, "ProxyDllTemplate.tpl");
 		File.WriteAllText(template, File.ReadAllText(template).Replace("\": %", "\": edited %"));
-		// Whole seconds, as Mono sets write times to the microsecond only.
+		// A round time for both: Mono sets write times to the microsecond only, so the library's own could not be copied exactly.
 		File.SetLastWriteTime(Path.Combine(folder, "0e381ea60ade4fdb9d9427ab7ec97ebd_Proxy.dll"), DateTime.Today);
 		File.SetLastWriteTime(template, DateTime.Today);
 		Assert.Contains("Draw" + Line, Run(folder, true));
