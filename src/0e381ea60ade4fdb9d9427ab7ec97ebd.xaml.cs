@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.CodeDom.Compiler;
@@ -46,7 +47,7 @@ namespace Subassembly
 				}
 				else
 				{
-					return;
+					// No template: the existing library is loaded as it is.
 				}
 			}
 
@@ -74,8 +75,8 @@ namespace Subassembly
 			try
 			{
 				Assembly Asm = Assembly.LoadFrom(dllFile);
-				// With throwOnError set to true, a missing type throws into the catch below, so
-				// the method fields and the instance stay null.
+				// With throwOnError set to true, a missing type throws into the catch below, which
+				// reports it with the library's path.
 				Type type = Asm.GetType("Autodesk.SubassemblyComposer.CivilRuntime.Plataforma_Rail", true);
 				_DrawMethod = type.GetMethod("Draw");
 				_GetLogicalNamesMethod = type.GetMethod("GetLogicalNames");
@@ -83,8 +84,9 @@ namespace Subassembly
 				_GetOutputParametersMethod = type.GetMethod("GetOutputParameters");
 				_subassemblyProxy = Activator.CreateInstance(type);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				throw new ApplicationException("Failed to load the proxy from " + dllFile, e);
 			}
 		}
 
@@ -100,7 +102,7 @@ namespace Subassembly
 				CompilerResults cr = provider.CompileAssemblyFromSource(cp, sourceCodes);
 				if (cr.Errors.HasErrors)
 				{
-					throw new ApplicationException("Failed to compile assembly from source!" + cr.Errors.ToString());
+					throw new ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, cr.Errors.Cast<CompilerError>()));
 				}
 			}
 		}

@@ -60,6 +60,8 @@ public class ProxyTests
 		Assert.Contains("Draw" + Line, Run(folder, true));
 		File.SetLastWriteTime(template, DateTime.Today.AddSeconds(1));
 		Assert.Contains("Draw: edited Plataforma_Rail", Run(folder, true));
+		File.Delete(template);
+		Assert.Contains("Draw: edited Plataforma_Rail", Run(folder, true));
 	}
 
 	[Fact]
