@@ -28,7 +28,7 @@ namespace Subassembly
 			string DLLFile = Path.Combine(assemblyPath, "0e381ea60ade4fdb9d9427ab7ec97ebd_Proxy.dll");
 
 			string programPath = Path.GetDirectoryName(Application.ExecutablePath);
-			string proxyTempalteFile = Path.Combine(programPath, "ProxyDllTemplate.tpl");
+			string proxyTemplateFile = Path.Combine(programPath, "ProxyDllTemplate.tpl");
 
 			bool needGenerateProxyCodes = false;
 
@@ -36,10 +36,10 @@ namespace Subassembly
 				needGenerateProxyCodes = true;
 			else
 			{
-				if (File.Exists(proxyTempalteFile))
+				if (File.Exists(proxyTemplateFile))
 				{
 					DateTime dllTime = File.GetLastWriteTime(DLLFile);
-					DateTime proxyTemplateTime = File.GetLastWriteTime(proxyTempalteFile);
+					DateTime proxyTemplateTime = File.GetLastWriteTime(proxyTemplateFile);
 					// The library is rebuilt only when the template is strictly newer, so equal
 					// timestamps keep the existing library.
 					if (dllTime < proxyTemplateTime)
@@ -53,7 +53,7 @@ namespace Subassembly
 
 			if (needGenerateProxyCodes)
 			{
-				string codes = File.ReadAllText(proxyTempalteFile);
+				string codes = File.ReadAllText(proxyTemplateFile);
 				// These placeholders in the template are replaced before compiling.
 				codes = codes.Replace("%SubassemblyClassName_Proxy%", "Plataforma_Rail");
 				codes = codes.Replace("%XamlFileName_Proxy%", "0e381ea60ade4fdb9d9427ab7ec97ebd");
