@@ -58,11 +58,7 @@ namespace Subassembly
 				codes = codes.Replace("%SubassemblyClassName_Proxy%", "Plataforma_Rail");
 				codes = codes.Replace("%XamlFileName_Proxy%", "0e381ea60ade4fdb9d9427ab7ec97ebd");
 				codes = codes.Replace("%Version_Proxy%", "13.5.131.0");
-				string windowsFormsDLL = "System.Windows.Forms.dll";
-				string microsoftCSharpDLL = "Microsoft.CSharp.dll";
-				string systemDLL = "System.dll";
-
-				string[] referencedAssemblies = {windowsFormsDLL, microsoftCSharpDLL, systemDLL};
+				string[] referencedAssemblies = {"System.Windows.Forms.dll", "Microsoft.CSharp.dll", "System.dll"};
 				if (File.Exists(DLLFile))
 					File.Delete(DLLFile);
 				CompileCodes(codes, referencedAssemblies, DLLFile);
